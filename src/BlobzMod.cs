@@ -9,6 +9,8 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 
+[assembly: MelonInfo(typeof(BlobzMod), "Blobz", "0.1.1", "Claude")]
+
 public partial class BlobzMod : MelonMod
 {
     readonly string[] credits = new string[]
@@ -246,6 +248,13 @@ public partial class BlobzMod : MelonMod
         // instance properties.
         object v = p.GetValue((g != null && g.IsStatic) ? null : inst);
         return v != null ? v.ToString() : "null";
+    }
+
+    static bool IsAlive(object inst)
+    {
+        // The engine's own != treats a destroyed object as null, so a stale cache entry fails.
+        UnityEngine.Object o = inst as UnityEngine.Object;
+        return o != null;
     }
 
     object FindFirstInstance(string fullClass)

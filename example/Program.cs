@@ -19,6 +19,7 @@ public class Host
     const float FrameTime = 1f / 60f;
 
     readonly MelonMod mod;
+    readonly Dictionary<string, KeyControl> keys;
     readonly List<UnityEngine.Event> events = new List<UnityEngine.Event>();
     Vector2 guiMouse;
     float fixedBehind;
@@ -26,6 +27,7 @@ public class Host
     public Host()
     {
         Level.Build();
+        keys = Keys(Keyboard.current);
         mod = Load(Path.Combine(AppContext.BaseDirectory, "Blobz.dll"));
     }
 
@@ -68,7 +70,7 @@ public class Host
         mod.OnGUI();
         UnityEngine.Event.current = null;
 
-        foreach (KeyControl k in Keys().Values) k.wasPressedThisFrame = false;
+        foreach (KeyControl k in keys.Values) k.wasPressedThisFrame = false;
         Mouse.current.leftButton.wasPressedThisFrame = false;
         Mouse.current.scroll.value = new Vector2(0f, 0f);
     }
@@ -115,14 +117,13 @@ public class Host
     void Key(string name, bool down)
     {
         KeyControl k;
-        if (!Keys().TryGetValue(name, out k)) { Console.WriteLine("Keys: " + string.Join(", ", Keys().Keys)); return; }
+        if (!keys.TryGetValue(name, out k)) { Console.WriteLine("Keys: " + string.Join(", ", keys.Keys)); return; }
         k.isPressed = down;
         k.wasPressedThisFrame = down;
     }
 
-    static Dictionary<string, KeyControl> Keys()
+    static Dictionary<string, KeyControl> Keys(Keyboard kb)
     {
-        Keyboard kb = Keyboard.current;
         return new Dictionary<string, KeyControl>
         {
             { "f2", kb.f2Key }, { "insert", kb.insertKey }, { "w", kb.wKey }, { "a", kb.aKey }, { "s", kb.sKey },

@@ -31,9 +31,10 @@ namespace UnityEngine
                 float b = Vector3.Dot(oc, ray.direction);
                 float disc = b * b - (oc.sqrMagnitude - c.radius * c.radius);
                 if (disc < 0f) continue;
-                float t = -b - Mathf.Sqrt(disc);
+                float root = Mathf.Sqrt(disc);
+                float t = -b - root;
                 // A ray starting inside the sphere hits it where it leaves.
-                if (t < 0f) t = -b + Mathf.Sqrt(disc);
+                if (t < 0f) t = -b + root;
                 if (t < 0f || t > maxDistance || (found && t >= hitInfo.distance)) continue;
                 hitInfo = new RaycastHit { collider = c, distance = t, point = ray.GetPoint(t) };
                 found = true;

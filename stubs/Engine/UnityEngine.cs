@@ -56,13 +56,7 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            List<T> found = new List<T>();
-            foreach (Object o in live)
-            {
-                T t = o as T;
-                if (t != null && o.ActiveInLoadedScene) found.Add(t);
-            }
-            return found.ToArray();
+            return Array.FindAll(Resources.FindObjectsOfTypeAll<T>(), o => o.ActiveInLoadedScene);
         }
     }
 

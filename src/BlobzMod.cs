@@ -311,7 +311,7 @@ public partial class BlobzMod : MelonMod
     {
         try
         {
-            var kb = Keyboard.current;
+            Keyboard kb = Keyboard.current;
             if (kb != null)
             {
                 if (kb.f2Key.wasPressedThisFrame || kb.insertKey.wasPressedThisFrame)
@@ -402,7 +402,7 @@ public partial class BlobzMod : MelonMod
         // wrapper namespace can take. An assembly that throws is skipped rather than ending the
         // search.
         string il2 = "Il2Cpp" + fq;
-        foreach (System.Reflection.Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+        foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
         {
             try
             {
@@ -1342,7 +1342,7 @@ public partial class BlobzMod : MelonMod
                     // The alpha fades across one pixel at the arc for anti-aliasing. Pixel (0,0)
                     // lies 19.09 from the corner centre, so alpha = clamp(14 − 19.09 + 0.5) = 0.
                     // Pixel (13,13) lies 0.71 away, so alpha stays 1.
-                    alpha = Mathf.Clamp01((float)Radius - Mathf.Sqrt(dx * dx + dy * dy) + 0.5f);
+                    alpha = Mathf.Clamp01(Radius - Mathf.Sqrt(dx * dx + dy * dy) + 0.5f);
                 }
                 t.SetPixel(x, y, new Color(fill.r, fill.g, fill.b, fill.a * alpha));
             }

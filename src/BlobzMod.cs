@@ -415,7 +415,7 @@ public partial class BlobzMod : MelonMod
         return null;
     }
 
-    void DumpBools(string ns, string name, MonoBehaviour sample)
+    void DumpProperties(string ns, string name, MonoBehaviour sample)
     {
         try
         {
@@ -546,9 +546,9 @@ public partial class BlobzMod : MelonMod
                     // words get their simple property values, and a class may get both.
                     if (low.Contains(hint)) { DumpMethods(ns, nm); break; }
                 }
-                bool hot2 = false;
-                foreach (string h in hot) if (low.Contains(h)) { hot2 = true; break; }
-                if (hot2) DumpBools(ns, nm, kv.Value);
+                bool isHot = false;
+                foreach (string h in hot) if (low.Contains(h)) { isHot = true; break; }
+                if (isHot) DumpProperties(ns, nm, kv.Value);
             }
         }
         catch (Exception e) { LoggerInstance.Warning("Dump (classes) failed: " + e.Message); }

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public float distance;
-        public Vector3 point;
 
         public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
@@ -36,7 +35,7 @@ namespace UnityEngine
                 // A ray starting inside the sphere hits it where it leaves.
                 if (t < 0f) t = -b + root;
                 if (t < 0f || t > maxDistance || (found && t >= hitInfo.distance)) continue;
-                hitInfo = new RaycastHit { collider = c, distance = t, point = ray.GetPoint(t) };
+                hitInfo = new RaycastHit { collider = c, distance = t };
                 found = true;
             }
             return found;
